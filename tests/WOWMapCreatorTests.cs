@@ -63,6 +63,19 @@ namespace WOWMapCreator.Tests
 			AssertPixels(bmp, 2, 2, (x, y) => Color.Red);
 		}
 
+		[Fact]
+		public void ConvertBLPToTGAConvertsAndKeepsAnExistingTga()
+		{
+			string first = Path.Combine(dir, "first.blp"), second = Path.Combine(dir, "second.blp");
+			File.Copy("tile.blp", first);
+			File.Copy("tile.blp", second);
+			File.WriteAllText(Path.ChangeExtension(second, ".tga"), "kept");
+			creator.ConvertBLPToTGA(first, second);
+			creator.ConvertTGAToBMP(Path.ChangeExtension(first, ".tga"));
+			AssertPixels(Path.ChangeExtension(first, ".bmp"), 3, 2, Distinct);
+			Assert.Equal("kept", File.ReadAllText(Path.ChangeExtension(second, ".tga")));
+		}
+
 		private string[] Tiles() => new[]
 		{
 			SaveBitmap("map30_30.bmp", 256, 256, (x, y) => Color.Red),
