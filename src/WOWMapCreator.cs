@@ -16,11 +16,12 @@ namespace WOWMapCreator
 
 			while ((line = sr.ReadLine()) != null)
 			{
+				line = line.Replace('\\', Path.DirectorySeparatorChar);
 				if (line.StartsWith("dir: "))
 				{
 					string dirName = line.Substring(5);
-					Console.WriteLine("Create Dir {0}\\{1}", rootFolder, dirName);
-					Directory.CreateDirectory(string.Format("{0}\\{1}", rootFolder, dirName));
+					Console.WriteLine("Create Dir {0}{2}{1}", rootFolder, dirName, Path.DirectorySeparatorChar);
+					Directory.CreateDirectory(string.Format("{0}{2}{1}", rootFolder, dirName, Path.DirectorySeparatorChar));
 					continue;
 				}
 
@@ -30,12 +31,12 @@ namespace WOWMapCreator
 				Match m = Regex.Match(line, "(?<DestFile>[^\t]+)\t(?<SrcFile>[^\t]+)");
 				string srcFile = m.Groups["SrcFile"].Value;
 				string destFile = m.Groups["DestFile"].Value;
-				Console.WriteLine("Move {0} -> {1}", rootFolder + '\\' + srcFile, rootFolder + '\\' + destFile);
+				Console.WriteLine("Move {0} -> {1}", rootFolder + Path.DirectorySeparatorChar + srcFile, rootFolder + Path.DirectorySeparatorChar + destFile);
 
-				if (File.Exists(rootFolder + '\\' + srcFile))
-					File.Move(rootFolder + '\\' + srcFile, rootFolder + '\\' + destFile);
+				if (File.Exists(rootFolder + Path.DirectorySeparatorChar + srcFile))
+					File.Move(rootFolder + Path.DirectorySeparatorChar + srcFile, rootFolder + Path.DirectorySeparatorChar + destFile);
 				else
-					Console.WriteLine("Couldn't find {0}", rootFolder + '\\' + srcFile);
+					Console.WriteLine("Couldn't find {0}", rootFolder + Path.DirectorySeparatorChar + srcFile);
 			}
 		}
 

@@ -40,6 +40,20 @@ namespace WOWMapCreator.Tests
 		}
 
 		[Fact]
+		public void MoveImagesToFoldersMovesListedFilesAndReportsMissingOnes()
+		{
+			File.WriteAllText(Path.Combine(dir, "4f1c9a.blp"), "tile");
+			string listing = Path.Combine(dir, "listing.txt");
+			File.WriteAllText(listing, "dir: Land\nLand\\map30_30.blp\t4f1c9a.blp\nLand\\map31_30.blp\tmissing.blp\n");
+			var output = new StringWriter();
+			Console.SetOut(output);
+			creator.MoveImagesToFolders(listing, dir);
+			Assert.Equal("tile", File.ReadAllText(Path.Combine(dir, "Land", "map30_30.blp")));
+			Assert.False(File.Exists(Path.Combine(dir, "4f1c9a.blp")));
+			Assert.Contains("Couldn't find " + Path.Combine(dir, "missing.blp"), output.ToString());
+		}
+
+		[Fact]
 		public void BmpToTgaAndBackKeepsSizeAndPixels()
 		{
 			string bmp = SaveBitmap("tile.bmp", 3, 2, Distinct);
