@@ -38,6 +38,7 @@ namespace WOWMapCreator
 				else
 					Console.WriteLine("Couldn't find {0}", rootFolder + Path.DirectorySeparatorChar + srcFile);
 			}
+			sr.Close();
 		}
 
 		public void ConvertBLPToTGA(params string[] files)
@@ -60,6 +61,7 @@ namespace WOWMapCreator
 					// at a time.
 					p.StandardInput.Write(p.StandardInput.NewLine);
 					p.WaitForExit();
+					p.Dispose();
 				}
 			}
 		}
@@ -73,6 +75,7 @@ namespace WOWMapCreator
 				{
 					uint bitmap = FreeImage.Load(FIF.FIF_TARGA, fileName, 0);
 					FreeImage.Save(FIF.FIF_BMP, bitmap, destFileName, 0);
+					FreeImage.Unload(bitmap);
 				}
 			}
 		}
@@ -85,6 +88,7 @@ namespace WOWMapCreator
 				string destFileName = Path.ChangeExtension(fileName, ".tga");
 				uint bitmap = FreeImage.Load(FIF.FIF_BMP, fileName, 0);
 				FreeImage.Save(FIF.FIF_TARGA, bitmap, destFileName, 0);
+				FreeImage.Unload(bitmap);
 			}
 		}
 
@@ -117,6 +121,7 @@ namespace WOWMapCreator
 			// The first file only supplies a bitmap of the target size. Clearing to black right
 			// after erases its scaled content.
 			Image map = new Bitmap(img, actualWidth, actualHeight);
+			img.Dispose();
 			Graphics gfx = Graphics.FromImage(map);
 			gfx.Clear(Color.Black);
 
@@ -131,7 +136,9 @@ namespace WOWMapCreator
 					int destX = (column - bb.Left) * scaledWidth;
 					int destY = (row - bb.Top) * scaledHeight;
 					gfx.DrawImage(tile, destX, destY, (int)(scale * tile.Width), (int)(scale * tile.Height));
+					tile.Dispose();
 				}
+			gfx.Dispose();
 			return map;
 		}
 

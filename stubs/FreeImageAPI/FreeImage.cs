@@ -24,6 +24,9 @@ namespace FreeImageAPI
 		[DllImport(Library)]
 		private static extern bool FreeImage_Save(FIF fif, IntPtr dib, string filename, int flags);
 
+		[DllImport(Library)]
+		private static extern void FreeImage_Unload(IntPtr dib);
+
 		public static uint Load(FIF fif, string filename, int flags)
 		{
 			bitmaps.Add(FreeImage_Load(fif, filename, flags));
@@ -33,6 +36,12 @@ namespace FreeImageAPI
 		public static bool Save(FIF fif, uint dib, string filename, int flags)
 		{
 			return FreeImage_Save(fif, bitmaps[(int)dib], filename, flags);
+		}
+
+		public static void Unload(uint dib)
+		{
+			FreeImage_Unload(bitmaps[(int)dib]);
+			bitmaps[(int)dib] = IntPtr.Zero;
 		}
 	}
 }
